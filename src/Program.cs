@@ -72,9 +72,17 @@ namespace GacInstall
                                 }
                             };
                             gacUtilProcess.Start();
+                            // The output is read to its end first, so that a full pipe cannot
+                            // hold the utility up.
+                            string strOutput = gacUtilProcess.StandardOutput.ReadToEnd();
                             // Waiting makes the utility run on one library at a time, in the order
                             // GetFiles returns them.
                             gacUtilProcess.WaitForExit();
+                            if (gacUtilProcess.ExitCode != 0)
+                            {
+                                File.AppendAllText("GacInstaller.log", "\r\n\r\nDate Time : " + DateTime.Now.ToString() + "\r\n\r\nError Details : " + strOutput.Trim() + "\r\n\r\n" + new string('*', 65));
+                            }
+                            gacUtilProcess.Dispose();
                         }
                         else
                         {

@@ -55,8 +55,10 @@ run Type=Install AssemblyPath=Assemblies
 [ "$(entries 'Configuration mismatched')" = 1 ] && gac_empty \
   && run Type=Add AssemblyPath=Assemblies Framework=4.0 && [ "$(entries 'Configuration mismatched')" = 2 ] && gac_empty \
   && run Type=Install AssemblyPath=Missing Framework=4.0 && [ "$(entries "Could not find a part of the path '$PWD/Missing'")" = 1 ] \
-  && run Type=Install AssemblyPath=Assemblies Framework=4.5 && [ "$(entries '')" = 1 ] && gac_empty
-check "Errors: a setting left out, an unknown Type, a missing folder, an unknown Framework" $?
+  && run Type=Install AssemblyPath=Assemblies Framework=4.5 && [ "$(entries '')" = 1 ] && gac_empty \
+  && echo x > Assemblies/sub/Plain.dll && run Type=Install AssemblyPath=Assemblies Framework=4.0 \
+  && [ "$(entries "Failure adding assembly Assemblies/sub/Plain.dll")" = 1 ] && both_in_gac
+check "Errors: a setting left out, an unknown Type, a missing folder, an unknown Framework, a library gacutil refuses" $?
 
 echo "$passed passed, $failed failed"
 [ "$failed" = 0 ]
