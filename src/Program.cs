@@ -99,7 +99,7 @@ namespace GacInstall
             {
                 // Any exception stops the whole run, so the files after the failing one are not
                 // processed.
-                File.AppendAllText("GacInstaller.log", "\r\n\r\nDate Time : " + DateTime.Now.ToString() + "\r\n\r\nError Details : " + ex.Message.ToString() + "\r\n\r\n" + new string('*', 65));
+                File.AppendAllText("GacInstaller.log", "\r\n\r\nDate Time : " + DateTime.Now.ToString() + "\r\n\r\nError Details : " + ex.Message + "\r\n\r\n" + new string('*', 65));
             }
 
         }
